@@ -242,14 +242,14 @@ namespace Zpg
                 {
                     // Tu alternates 0 and 1 by column, so the texture repeats across every two
                     // cells. Mirror addressing on the sampler keeps these seams matched.
-                    if (x/2==Math.Truncate(x/2.0))
+                    if (x/2.0==Math.Truncate(x/2.0))
                         verts[x+y*VELIKOST].Tu=0;
                     else
                         verts[x+y*VELIKOST].Tu=1;
 
                     int hodnota=(int)Math.Truncate(heightData[x, y]);
 
-                    if (y/2==Math.Truncate(y/2.0))
+                    if (y/2.0==Math.Truncate(y/2.0))
                     {
                         // Tv picks a horizontal band of the terrain texture by height step, with
                         // 26 bands for steps 0 to 25. Even rows set themselves and the next row
