@@ -171,7 +171,8 @@ namespace Microsoft.DirectX.Direct3D
             get
             {
                 if (obrazek==null)
-                    obrazek=new Bitmap(Image.FromStream(new MemoryStream(data)));
+                    using (Image nacteny=Image.FromStream(new MemoryStream(data)))
+                        obrazek=new Bitmap(nacteny);
                 return obrazek;
             }
         }

@@ -69,6 +69,7 @@ namespace Zpg.Tests
         private static void Mys(ZpgD3D f, int x, int y) { Volat(f, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, x, y, 0)); }
         private static Vector3 Posun(ZpgD3D f) { return (Vector3)Pole(f, "posun"); }
         // Stands the camera on the ground at world point (x, y), as Run does at the start.
+        // PocatecniVyska reads posun besides its arguments, so posun is set first.
         private static void Kamera(ZpgD3D f, float x, float y)
         {
             MethodInfo vyska=typeof(ZpgD3D).GetMethod("PocatecniVyska", SKRYTE);
