@@ -17,8 +17,8 @@ namespace Microsoft.DirectX.Direct3D
         public void Begin(SpriteFlags flags) { }
         public void End() { }
 
-        // Draws the part srcRectangle of the texture's picture with its centre at position, faded
-        // by the colour's alpha.
+        // Draws the part srcRectangle of the texture's picture so that its point center lands on
+        // position, faded by the colour's alpha.
         public void Draw(Texture srcTexture, Rectangle srcRectangle, Vector3 center, Vector3 position, Color color)
         {
             ColorMatrix pruhlednost=new ColorMatrix();
