@@ -94,7 +94,7 @@ namespace Zpg
                 BinaryReader fs=new BinaryReader(f);
                 for (int i=0; i < VELIKOST; i++)
                     for (int j=0; j < VELIKOST; j++)
-                        heightData[VELIKOST - 1 - j, VELIKOST - 1 - i]=fs.ReadByte()/10;
+                        heightData[VELIKOST - 1 - j, VELIKOST - 1 - i]=fs.ReadByte()/10f;
                 fs.Close();
             }
             catch(FileNotFoundException)
@@ -396,7 +396,7 @@ namespace Zpg
                     strom.pozice.X=random.Next(5, VELIKOST-5);
                     strom.pozice.Y=random.Next(5, VELIKOST-5);
                     dalsi=true;
-                    // A tree spot is rejected if its height step is above 5, or if it is within 2
+                    // A tree spot is rejected if its height is above 5, or if it is within 2
                     // grid cells of another tree, an item or a teleport. Candidates are drawn
                     // again until one passes.
                     if (heightData[(int)strom.pozice.X, (int)strom.pozice.Y] > 5)
@@ -804,6 +804,7 @@ namespace Zpg
             // over from the previous frame. Lights and matrices are set only after it is drawn.
             for (int i=0; i < materialySkyboxu.Length; i++)
             {
+                device.Material=materialySkyboxu[i];
                 device.SetTexture(0, texturySkyboxu[i]);
                 meshSkyboxu.DrawSubset(i);
             }

@@ -124,7 +124,7 @@ namespace Zpg.Tests
                     for (int j=0; j < 128; j++)
                     {
                         int x=127-j, y=127-i;
-                        Assert.Equal(mapa[i*128+j]/10, vysky[x, y]);
+                        Assert.Equal(mapa[i*128+j]/10f, vysky[x, y]);
                         Assert.Equal(vysky[x, y], verts[x+y*128].Z);
                         Assert.Equal(x%2, verts[x+y*128].Tu);
                     }
@@ -157,7 +157,7 @@ namespace Zpg.Tests
                 Kamera(f, 128, 100);
                 Klavesa(f, Keys.W);
                 Snimek(f, 1000);
-                Ocekavat(128+RYCHLOST*Math.Sin(0.5), 100+RYCHLOST*Math.Cos(0.5), VYSKA+2, Posun(f), 0.1);
+                Ocekavat(128+RYCHLOST*Math.Sin(0.5), 100+RYCHLOST*Math.Cos(0.5), VYSKA+2.5f, Posun(f), 0.1);
                 Volat(f, "OnKeyUp", new KeyEventArgs(Keys.W));
                 Vector3 stoji=Posun(f);
                 Snimek(f, 1000);
@@ -175,10 +175,10 @@ namespace Zpg.Tests
                 Kamera(f, 128, 100);
                 Klavesa(f, Keys.D);
                 Snimek(f, 1000);
-                Ocekavat(128-RYCHLOST, 100, VYSKA+2, Posun(f), 0.1);
+                Ocekavat(128-RYCHLOST, 100, VYSKA+2.5f, Posun(f), 0.1);
                 Klavesa(f, Keys.A);
                 Snimek(f, 2000);
-                Ocekavat(128+RYCHLOST, 100, VYSKA+2, Posun(f), 0.1);
+                Ocekavat(128+RYCHLOST, 100, VYSKA+2.5f, Posun(f), 0.1);
                 Volat(f, "OnKeyUp", new KeyEventArgs(Keys.A));
 
                 // Up the hill, whose top is at cell (64, 100): the step shrinks by the square root
