@@ -102,8 +102,6 @@ namespace Microsoft.DirectX.Direct3D
         private const int STUPNU=8;
         private readonly Control okno;
         private Bitmap zadniBuffer;
-        private readonly Texture[] textury=new Texture[STUPNU];
-        private VertexBuffer zdroj;
 
         public readonly RenderStateManager RenderState=new RenderStateManager();
         public readonly TextureStateManager[] TextureState=Nove<TextureStateManager>();
@@ -127,8 +125,8 @@ namespace Microsoft.DirectX.Direct3D
             return pole;
         }
 
-        public void SetTexture(int stage, Texture texture) { textury[stage]=texture; }
-        public void SetStreamSource(int streamNumber, VertexBuffer streamData, int offsetInBytes) { zdroj=streamData; }
+        public void SetTexture(int stage, Texture texture) { }
+        public void SetStreamSource(int streamNumber, VertexBuffer streamData, int offsetInBytes) { }
 
         public void Clear(ClearFlags flags, Color color, float zdepth, int stencil)
         {

@@ -1,6 +1,6 @@
 // Stand-in for the resources of Managed DirectX (namespace Microsoft.DirectX.Direct3D): buffers
-// and meshes hold the data they are given, textures hold their file's bytes, and the loaders
-// throw a DirectXException when a file is missing, as the real ones do.
+// hold the data they are given, meshes their counts, textures their file's bytes, and the
+// loaders throw a DirectXException when a file is missing, as the real ones do.
 using System;
 using System.Drawing;
 using System.Globalization;
@@ -85,13 +85,12 @@ namespace Microsoft.DirectX.Direct3D
         public string TextureFilename;
     }
 
-    // A mesh keeps its vertex and index data. Nothing is drawn, so face order and normals are not
-    // computed.
+    // A mesh keeps only its face and subset counts. Nothing is drawn, so its vertices, indices,
+    // face order and normals are not kept or computed.
     public class Mesh
     {
         private static readonly Regex MATERIAL=new Regex(@"Material\s*\w*\s*\{\s*([^;]+);([^;]+);([^;]+);([^;]+);;([^{}]*\{\s*""([^""]*)"")?");
         private readonly int podmnozin;
-        private object vrcholy, indexy;
         public readonly int NumberFaces;
         public readonly MeshOptions Options;
 
@@ -104,8 +103,8 @@ namespace Microsoft.DirectX.Direct3D
             this.podmnozin=podmnozin;
         }
 
-        public void SetVertexBufferData(object data, LockFlags flags) { vrcholy=data; }
-        public void SetIndexBufferData(object data, LockFlags flags) { indexy=data; }
+        public void SetVertexBufferData(object data, LockFlags flags) { }
+        public void SetIndexBufferData(object data, LockFlags flags) { }
         public void GenerateAdjacency(float epsilon, int[] adjacency) { }
         public void OptimizeInPlace(MeshFlags flags, int[] adjacencyIn) { }
         public void ComputeNormals() { }
@@ -113,10 +112,7 @@ namespace Microsoft.DirectX.Direct3D
 
         public Mesh Clone(MeshFlags options, VertexFormats vertexFormat, Device device)
         {
-            Mesh kopie=new Mesh(NumberFaces, options, podmnozin);
-            kopie.vrcholy=vrcholy is Array ? ((Array)vrcholy).Clone() : null;
-            kopie.indexy=indexy is Array ? ((Array)indexy).Clone() : null;
-            return kopie;
+            return new Mesh(NumberFaces, options, podmnozin);
         }
 
         public AttributeRange[] GetAttributeTable()
