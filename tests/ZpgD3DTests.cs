@@ -20,6 +20,8 @@ namespace Zpg.Tests
     public class ZpgD3DTests
     {
         private const float RYCHLOST=3.0f, VYSKA=1.85f, ROZTEC=2.0f;
+        // The height of the test map's plain, whose bytes are 25.
+        private const float ROVINA=2.5f;
         private const BindingFlags SKRYTE=BindingFlags.NonPublic|BindingFlags.Instance;
         private readonly List<string> dialogy=new List<string>();
 
@@ -157,7 +159,7 @@ namespace Zpg.Tests
                 Kamera(f, 128, 100);
                 Klavesa(f, Keys.W);
                 Snimek(f, 1000);
-                Ocekavat(128+RYCHLOST*Math.Sin(0.5), 100+RYCHLOST*Math.Cos(0.5), VYSKA+2.5f, Posun(f), 0.1);
+                Ocekavat(128+RYCHLOST*Math.Sin(0.5), 100+RYCHLOST*Math.Cos(0.5), VYSKA+ROVINA, Posun(f), 0.1);
                 Volat(f, "OnKeyUp", new KeyEventArgs(Keys.W));
                 Vector3 stoji=Posun(f);
                 Snimek(f, 1000);
@@ -175,10 +177,10 @@ namespace Zpg.Tests
                 Kamera(f, 128, 100);
                 Klavesa(f, Keys.D);
                 Snimek(f, 1000);
-                Ocekavat(128-RYCHLOST, 100, VYSKA+2.5f, Posun(f), 0.1);
+                Ocekavat(128-RYCHLOST, 100, VYSKA+ROVINA, Posun(f), 0.1);
                 Klavesa(f, Keys.A);
                 Snimek(f, 2000);
-                Ocekavat(128+RYCHLOST, 100, VYSKA+2.5f, Posun(f), 0.1);
+                Ocekavat(128+RYCHLOST, 100, VYSKA+ROVINA, Posun(f), 0.1);
                 Volat(f, "OnKeyUp", new KeyEventArgs(Keys.A));
 
                 // Up the hill, whose top is at cell (64, 100): the step shrinks by the square root
