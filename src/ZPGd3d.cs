@@ -608,12 +608,12 @@ namespace Zpg
 
                 // If the camera comes within 1 unit of a trunk it is pushed back out onto that
                 // radius, which gives simple collision.
-                Vector2 znehodnoteni=new Vector2(posun.X+strom.pozice.X*ROZTEC, posun.Y+strom.pozice.Y*ROZTEC);
-                if (znehodnoteni.Length() < 1)
+                Vector2 odstup=new Vector2(posun.X+strom.pozice.X*ROZTEC, posun.Y+strom.pozice.Y*ROZTEC);
+                if (odstup.Length() < 1)
                 {
-                    znehodnoteni.Normalize();
-                    posun.X= 0 -strom.pozice.X*ROZTEC+znehodnoteni.X;
-                    posun.Y= 0 -strom.pozice.Y*ROZTEC+znehodnoteni.Y;
+                    odstup.Normalize();
+                    posun.X= 0 -strom.pozice.X*ROZTEC+odstup.X;
+                    posun.Y= 0 -strom.pozice.Y*ROZTEC+odstup.Y;
                 }
             }
         }
@@ -624,13 +624,13 @@ namespace Zpg
             // previous material, the fill mode and the lights are restored afterwards.
             device.Lights[0].Enabled=false;
             device.Lights[1].Enabled=false;
-            Material m=new Material();
-            m.Diffuse=device.Material.Diffuse;
-            m.Ambient=device.Material.Ambient;
-            Material m2=new Material();
-            m2.Diffuse=Color.Black;
-            m2.Ambient=Color.Black;
-            device.Material=m2;
+            Material puvodni=new Material();
+            puvodni.Diffuse=device.Material.Diffuse;
+            puvodni.Ambient=device.Material.Ambient;
+            Material cerna=new Material();
+            cerna.Diffuse=Color.Black;
+            cerna.Ambient=Color.Black;
+            device.Material=cerna;
             device.RenderState.FillMode=FillMode.WireFrame;
             device.SetStreamSource(0, vertexBuffer, 0);
             device.VertexFormat=VertexFormats.Position;
@@ -639,7 +639,7 @@ namespace Zpg
             device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, VELIKOST*VELIKOST, 0, (VELIKOST-1)*(VELIKOST-1)*2);
 
             device.RenderState.FillMode=FillMode.Solid;
-            device.Material=m;
+            device.Material=puvodni;
             device.Lights[0].Enabled=true;
             device.Lights[1].Enabled=true;
         }
@@ -720,34 +720,34 @@ namespace Zpg
                         smer.Y=posun.Y+5f;
                     if (posun.Y-smer.Y < -249f)
                         smer.Y=posun.Y+249f;
-                    Vector3 Vdelka=new Vector3(posun.X-smer.X, posun.Y-smer.Y, 0);
+                    Vector3 cil=new Vector3(posun.X-smer.X, posun.Y-smer.Y, 0);
                     // Vertex index of the far corner (x+1, y+1) of the grid cell under the target
                     // point. For example, the point (10.5, 7) gives cell (5, 3), so A is 6 + 4 *
                     // 128 = 518.
-                    int pozadovan=(int)(Math.Truncate((0-Vdelka.X)/ROZTEC)+1+(Math.Truncate((0-Vdelka.Y)/ROZTEC)+1)*VELIKOST);
+                    int pozadovan=(int)(Math.Truncate((0-cil.X)/ROZTEC)+1+(Math.Truncate((0-cil.Y)/ROZTEC)+1)*VELIKOST);
                     Vector3 pomocA=new Vector3(verts[pozadovan].X, verts[pozadovan].Y, verts[pozadovan].Z);
                     Vector3 pomocB, pomocC;
                     // The cell's fractional x and y parts are compared to decide which of its two
                     // triangles holds the point, and B and C are chosen to match.
-                    if ((0-Vdelka.X)/ROZTEC-Math.Truncate((0-Vdelka.X)/ROZTEC) < (0-Vdelka.Y)/ROZTEC-Math.Truncate((0-Vdelka.Y)/ROZTEC))
+                    if ((0-cil.X)/ROZTEC-Math.Truncate((0-cil.X)/ROZTEC) < (0-cil.Y)/ROZTEC-Math.Truncate((0-cil.Y)/ROZTEC))
                     {
-                        pozadovan=(int)(Math.Truncate((0-Vdelka.X)/ROZTEC)+Math.Truncate((0-Vdelka.Y)/ROZTEC)*VELIKOST);
+                        pozadovan=(int)(Math.Truncate((0-cil.X)/ROZTEC)+Math.Truncate((0-cil.Y)/ROZTEC)*VELIKOST);
                         pomocB=new Vector3(verts[pozadovan].X, verts[pozadovan].Y, verts[pozadovan].Z);
-                        pozadovan=(int)(Math.Truncate((0-Vdelka.X)/ROZTEC)+(Math.Truncate((0-Vdelka.Y)/ROZTEC)+1)*VELIKOST);
+                        pozadovan=(int)(Math.Truncate((0-cil.X)/ROZTEC)+(Math.Truncate((0-cil.Y)/ROZTEC)+1)*VELIKOST);
                         pomocC=new Vector3(verts[pozadovan].X, verts[pozadovan].Y, verts[pozadovan].Z);
                     }
                     else
                     {
-                        pozadovan=(int)(Math.Truncate((0-Vdelka.X)/ROZTEC)+1+Math.Truncate((0-Vdelka.Y)/ROZTEC)*VELIKOST);
+                        pozadovan=(int)(Math.Truncate((0-cil.X)/ROZTEC)+1+Math.Truncate((0-cil.Y)/ROZTEC)*VELIKOST);
                         pomocB=new Vector3(verts[pozadovan].X, verts[pozadovan].Y, verts[pozadovan].Z);
-                        pozadovan=(int)(Math.Truncate((0-Vdelka.X)/ROZTEC)+Math.Truncate((0-Vdelka.Y)/ROZTEC)*VELIKOST);
+                        pozadovan=(int)(Math.Truncate((0-cil.X)/ROZTEC)+Math.Truncate((0-cil.Y)/ROZTEC)*VELIKOST);
                         pomocC=new Vector3(verts[pozadovan].X, verts[pozadovan].Y, verts[pozadovan].Z);
                     }
                     // Height of the triangle's plane under the target point, found from the plane
                     // through A, B and C. posun is the negated camera position, so the camera's Z
                     // becomes minus (ground plus VYSKA).
-                    Vdelka.Z=0 -VYSKA-pomocA.Z-(((pomocB.Y-pomocA.Y)*(pomocC.Z-pomocA.Z)-(pomocB.Z-pomocA.Z)*(pomocC.Y-pomocA.Y))*(pomocA.X+Vdelka.X)+((pomocC.X-pomocA.X)*(pomocB.Z-pomocA.Z)-(pomocC.Z-pomocA.Z)*(pomocB.X-pomocA.X))*(pomocA.Y+Vdelka.Y))/((pomocB.X-pomocA.X)*(pomocC.Y-pomocA.Y)-(pomocB.Y-pomocA.Y)*(pomocC.X-pomocA.X));
-                    smer.Z=posun.Z-Vdelka.Z;
+                    cil.Z=0 -VYSKA-pomocA.Z-(((pomocB.Y-pomocA.Y)*(pomocC.Z-pomocA.Z)-(pomocB.Z-pomocA.Z)*(pomocC.Y-pomocA.Y))*(pomocA.X+cil.X)+((pomocC.X-pomocA.X)*(pomocB.Z-pomocA.Z)-(pomocC.Z-pomocA.Z)*(pomocB.X-pomocA.X))*(pomocA.Y+cil.Y))/((pomocB.X-pomocA.X)*(pomocC.Y-pomocA.Y)-(pomocB.Y-pomocA.Y)*(pomocC.X-pomocA.X));
+                    smer.Z=posun.Z-cil.Z;
 
                     smer.Normalize();
                     // smer is normalised with its vertical part included, so climbing (positive
@@ -796,10 +796,10 @@ namespace Zpg
             device.Transform.World=Matrix.Translation(0, 0, 0);
             // Sky ambient follows the sun. The sine is negative for half of each 2 * DEN = 120 s
             // cycle, and it is clamped to black there.
-            short balvar=(short)Math.Truncate(255*Math.Sin(Math.PI*Environment.TickCount/(DEN*1000)));
-            if (balvar < 0)
-                balvar=0;
-            device.RenderState.Ambient=Color.FromArgb(balvar, balvar, balvar);
+            short jas=(short)Math.Truncate(255*Math.Sin(Math.PI*Environment.TickCount/(DEN*1000)));
+            if (jas < 0)
+                jas=0;
+            device.RenderState.Ambient=Color.FromArgb(jas, jas, jas);
             // The skybox is drawn with both lights off, using the world identity and the view left
             // over from the previous frame. Lights and matrices are set only after it is drawn.
             for (int i=0; i < materialySkyboxu.Length; i++)
