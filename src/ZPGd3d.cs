@@ -221,10 +221,8 @@ namespace Zpg
         }
 
         //naplnění vertexbufferu
-        public void VytvoritVertexBuffer(Object sender)
+        public void VytvoritVertexBuffer(VertexBuffer buffer)
         {
-            VertexBuffer buffer=(VertexBuffer)sender;
-
             verts=(CustomVertex.PositionTextured[])buffer.Lock(0, 0);
             for (int x=0; x < VELIKOST; x++)
             {
@@ -274,9 +272,8 @@ namespace Zpg
 
         }
         //naplnění indexbufferu
-        public void VytvoritIndexBuffer(Object sender)
+        public void VytvoritIndexBuffer(IndexBuffer indexbuffer)
         {
-            IndexBuffer indexbuffer=(IndexBuffer)sender;
             indices=(short[])indexbuffer.Lock(0, 0);
             for (int i=0; i < VELIKOST-1; i++)
             {
@@ -423,7 +420,6 @@ namespace Zpg
             texturaStromu=TextureLoader.FromFile(device, Application.StartupPath+"\\strom.dds");
             stromVertexBuffer=new VertexBuffer(typeof(CustomVertex.PositionNormalTextured),
                 4, device, Usage.WriteOnly, CustomVertex.PositionNormalTextured.Format, Pool.Default);
-            VertexBuffer buffer=stromVertexBuffer;
             CustomVertex.PositionNormalTextured[] verts =new CustomVertex.PositionNormalTextured[4];
 
             // A 4 by 6 quad in the XZ plane with normal +Y, ordered for a two-triangle strip.
@@ -464,7 +460,7 @@ namespace Zpg
             verts[3].Tu=1;
             verts[3].Tv=0;
 
-            buffer.SetData(verts, 0, LockFlags.None);
+            stromVertexBuffer.SetData(verts, 0, LockFlags.None);
         }
 
         private void RenderObjekty()
@@ -657,10 +653,9 @@ namespace Zpg
         //nastavení světel slunce a baterky
         private void NastaveniSvetel()
         {
-            Color barva=Color.White;
             Material bila=new Material();
-            bila.Diffuse=barva;
-            bila.Ambient=barva;
+            bila.Diffuse=Color.White;
+            bila.Ambient=Color.White;
             device.Material=bila;
             if (pohybSlunce)
             {
