@@ -499,7 +499,7 @@ namespace Zpg
         {
             this.konzoleSprite.Begin(SpriteFlags.AlphaBlend);
             this.konzoleSprite.Draw(konzoleTextura[cisloKonzole], new Rectangle(0, 0, 700, 500),
-                new Vector3(0, 0, 0), new Vector3(50, 50, 0), Color.FromArgb((int)STROMU, 255, 255, 255));
+                new Vector3(0, 0, 0), new Vector3(50, 50, 0), Color.FromArgb(100, 255, 255, 255));
             this.konzoleSprite.End();
         }
 
